@@ -154,7 +154,7 @@ namespace GeneXus.Programs
 				/* Using cursor P003G4 */
 				pr_default.execute(2, new Object[] {AV9TABL_ID});
 				// Every row of this board whose user was not in the selection is marked 'E' and
-				// reported as removed. Rows already marked 'E' match too and are reported again.
+				// reported as removed. Rows already marked 'E' match too and are skipped.
 				while ( (pr_default.getStatus(2) != 101) )
 				{
 					A81TABL_PERM_USUARIO = P003G4_A81TABL_PERM_USUARIO[0];
@@ -162,14 +162,17 @@ namespace GeneXus.Programs
 					A567TABL_PERM_NOMCOM = P003G4_A567TABL_PERM_NOMCOM[0];
 					A82TABL_PERM_EST = P003G4_A82TABL_PERM_EST[0];
 					n82TABL_PERM_EST = P003G4_n82TABL_PERM_EST[0];
-					AV15c = 1;
-					GX_msglist.addItem("Se ha eliminado a <B>" + A567TABL_PERM_NOMCOM + "</B> de la lista [[warning]]");
-					A82TABL_PERM_EST = "E";
-					n82TABL_PERM_EST = false;
-					/* Using cursor P003G5 */
-					pr_default.execute(3, new Object[] {n82TABL_PERM_EST, A82TABL_PERM_EST, A71TABL_ID, A81TABL_PERM_USUARIO});
-					pr_default.close(3);
-					dsDefault.SmartCacheProvider.SetUpdated("TBCNFTAB40") ;
+					if ( A82TABL_PERM_EST != "E" )
+					{
+						AV15c = 1;
+						GX_msglist.addItem("Se ha eliminado a <B>" + A567TABL_PERM_NOMCOM + "</B> de la lista [[warning]]");
+						A82TABL_PERM_EST = "E";
+						n82TABL_PERM_EST = false;
+						/* Using cursor P003G5 */
+						pr_default.execute(3, new Object[] {n82TABL_PERM_EST, A82TABL_PERM_EST, A71TABL_ID, A81TABL_PERM_USUARIO});
+						pr_default.close(3);
+						dsDefault.SmartCacheProvider.SetUpdated("TBCNFTAB40") ;
+					}
 					pr_default.readNext(2);
 				}
 				pr_default.close(2);
@@ -323,6 +326,18 @@ namespace GeneXus.Programs
 
 	public class prc_act_guardar_usuarios_asociados__default : DataStoreHelperBase, IDataStoreHelper
 	{
+		public ICursor[] getCursors( )
+		{
+			cursorDefinitions();
+			return new ICursor[] {
+				new UpdateCursor(def[0])
+				,new UpdateCursor(def[1])
+				,new ForEachCursor(def[2])
+				,new UpdateCursor(def[3])
+				,new CallCursor(def[4])
+			};
+		}
+
 		/// <summary>
 		/// Builds the SQL for cursor 2. It selects rows of the board whose user code is not in the
 		/// selected list, and UPDLOCK holds them for the updates that follow within the same

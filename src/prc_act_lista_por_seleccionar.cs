@@ -219,4 +219,59 @@ namespace GeneXus.Programs
 		private Sdtsdt_act_usuario AV10sdt_act_usuario_item ;
 	}
 
+	public class prc_act_lista_por_seleccionar__default : DataStoreHelperBase, IDataStoreHelper
+	{
+		public ICursor[] getCursors( )
+		{
+			cursorDefinitions();
+			return new ICursor[] {
+				new ForEachCursor(def[0])
+			};
+		}
+
+		private static CursorDef[] def;
+
+		private void cursorDefinitions( )
+		{
+			if ( def == null )
+			{
+				Object[] prmP003J2;
+				 prmP003J2 = new Object[] {
+				} ;
+				def= new CursorDef[] {
+					new CursorDef("P003J2", "SELECT [OrgEstado], [OrgCUseCod], [OrgCNomC], [OrgCUseEmail], [OrgCUseApePat], [OrgCUseNom] FROM [OrgCUsuario] WHERE [OrgEstado] = 'A' ORDER BY [OrgCUseCod]", false, GxErrorMask.GX_NOMASK | GxErrorMask.GX_MASKLOOPLOCK, false, this, prmP003J2,100, GxCacheFrequency.OFF ,false,false )
+				} ;
+			}
+		}
+
+		public void getResults( int cursor ,
+								IFieldGetter rslt ,
+								Object[] buf )
+		{
+			switch ( cursor )
+			{
+					case 0 :
+					((string[]) buf[0])[0] = rslt.getVarchar(1) ;
+					((bool[]) buf[1])[0] = rslt.wasNull(1);
+					((string[]) buf[2])[0] = rslt.getVarchar(2) ;
+					((string[]) buf[3])[0] = rslt.getVarchar(3) ;
+					((bool[]) buf[4])[0] = rslt.wasNull(3);
+					((string[]) buf[5])[0] = rslt.getVarchar(4) ;
+					((bool[]) buf[6])[0] = rslt.wasNull(4);
+					((string[]) buf[7])[0] = rslt.getVarchar(5) ;
+					((bool[]) buf[8])[0] = rslt.wasNull(5);
+					((string[]) buf[9])[0] = rslt.getVarchar(6) ;
+					((bool[]) buf[10])[0] = rslt.wasNull(6);
+					return;
+			}
+		}
+
+		public void setParameters( int cursor ,
+									IFieldSetter stmt ,
+									Object[] parms )
+		{
+		}
+
+	}
+
 }
