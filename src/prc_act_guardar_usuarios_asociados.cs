@@ -136,7 +136,7 @@ namespace GeneXus.Programs
 						// The flag c records that at least one change happened. It alone decides
 						// whether the follow-up routine runs.
 						AV15c = 1;
-						GX_msglist.addItem("Se ha adicinado a <B>" + AV11sdt_act_usuario_item.gxTpr_Usuario_nombre + "</B> a la lista [[success]]");
+						GX_msglist.addItem("Se ha adicinado a <B>" + System.Net.WebUtility.HtmlEncode( AV11sdt_act_usuario_item.gxTpr_Usuario_nombre) + "</B> a la lista [[success]]");
 					}
 					AV19GXV1 = (int)(AV19GXV1+1);
 				}
@@ -165,7 +165,7 @@ namespace GeneXus.Programs
 					if ( A82TABL_PERM_EST != "E" )
 					{
 						AV15c = 1;
-						GX_msglist.addItem("Se ha eliminado a <B>" + A567TABL_PERM_NOMCOM + "</B> de la lista [[warning]]");
+						GX_msglist.addItem("Se ha eliminado a <B>" + System.Net.WebUtility.HtmlEncode( A567TABL_PERM_NOMCOM) + "</B> de la lista [[warning]]");
 						A82TABL_PERM_EST = "E";
 						n82TABL_PERM_EST = false;
 						/* Using cursor P003G5 */
@@ -195,14 +195,16 @@ namespace GeneXus.Programs
 			{
 				AV14msgerror = e.Message;
 				GX_msglist.addItem(AV14msgerror + " [[danger]]");
+				AV13coderror = 1;
+				context.RollbackDataStores( "prc_act_guardar_usuarios_asociados",pr_default);
 			}
 			cleanup();
 		}
 
 		public override void cleanup( )
 		{
-			// Commit runs on every exit, including after a caught exception, so the statements
-			// that ran before the failure are kept.
+			// Commit runs on every exit. After a caught exception the work was already rolled
+			// back, so nothing of a failed save is kept.
 			context.CommitDataStores( "prc_act_guardar_usuarios_asociados",pr_default);
 			CloseOpenCursors();
 			if ( IsMain )

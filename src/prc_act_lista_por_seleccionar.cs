@@ -122,10 +122,9 @@ namespace GeneXus.Programs
 				AV10sdt_act_usuario_item.gxTpr_Usuario = A43OrgCUseCod;
 				AV10sdt_act_usuario_item.gxTpr_Usuario_nombre = A383OrgCNomC;
 				AV10sdt_act_usuario_item.gxTpr_Usuario_email = A386OrgCUseEmail;
-				// The badge shows the initials, and the full name appears as its tooltip. The full
-				// name is joined into the markup as it stands, so whatever characters it holds
-				// reach the page unchanged.
-				AV10sdt_act_usuario_item.gxTpr_Usuario_html = "<div class=\"css_act_miembro\" title=\"" + A383OrgCNomC + "\">" + A387OrgCUseIniciales + "</div>";
+				// The badge shows the initials, and the full name appears as its tooltip. Both are
+				// HTML-encoded, so quotes and angle brackets in them show as text on the page.
+				AV10sdt_act_usuario_item.gxTpr_Usuario_html = "<div class=\"css_act_miembro\" title=\"" + System.Net.WebUtility.HtmlEncode( A383OrgCNomC) + "\">" + System.Net.WebUtility.HtmlEncode( A387OrgCUseIniciales) + "</div>";
 				// Every listed person starts as not new (0). Nothing in this procedure sets any
 				// other value.
 				AV10sdt_act_usuario_item.gxTpr_Usuario_nuevo = 0;

@@ -48,6 +48,7 @@ namespace GeneXus.Application
 		IGxSession GetSession( );
 		string GetMessage( string id, string language );
 		void CommitDataStores( string caller, IDataStoreProvider provider );
+		void RollbackDataStores( string caller, IDataStoreProvider provider );
 		void CloseConnections( );
 		void SetSubmitInitialConfig( IGxContext caller );
 		void SetDefaultTheme( string theme );
@@ -79,6 +80,11 @@ namespace GeneXus.Application
 		public void CommitDataStores( string caller, IDataStoreProvider provider )
 		{
 			DataStores.ForEach(ds => ds.Commit());
+		}
+
+		public void RollbackDataStores( string caller, IDataStoreProvider provider )
+		{
+			DataStores.ForEach(ds => ds.Rollback());
 		}
 
 		public void CloseConnections( )

@@ -20,6 +20,7 @@ namespace GeneXus.Data
 		SmartCacheProvider SmartCacheProvider { get; }
 		NpgsqlTransaction Transaction( );
 		void Commit( );
+		void Rollback( );
 		void Close( );
 	}
 
@@ -52,6 +53,12 @@ namespace GeneXus.Data
 		public void Commit( )
 		{
 			transaction?.Commit();
+			transaction = null;
+		}
+
+		public void Rollback( )
+		{
+			transaction?.Rollback();
 			transaction = null;
 		}
 

@@ -52,7 +52,7 @@ public class ProcedureTests
 	[Fact]
 	public void ListGivesTheActivePeopleInCodeOrder( )
 	{
-		Person("zt_l2", "Luis", "Soto", "A");
+		Person("zt_l2", "<Luis", "\"Soto\"", "A");
 		Person("zt_l1", "Ana", "Ruiz", "A");
 		Person("zt_l0", "Eva", "Paz", "I");
 		GXBaseCollection<Sdtsdt_act_usuario> all = new prc_act_lista_por_seleccionar().executeUdp();
@@ -61,6 +61,7 @@ public class ProcedureTests
 		Assert.Equal("Ana Ruiz", items[0].gxTpr_Usuario_nombre);
 		Assert.Equal("zt_l1@example.org", items[0].gxTpr_Usuario_email);
 		Assert.Equal("<div class=\"css_act_miembro\" title=\"Ana Ruiz\">AR</div>", items[0].gxTpr_Usuario_html);
+		Assert.Equal("<div class=\"css_act_miembro\" title=\"&lt;Luis &quot;Soto&quot;\">&lt;&quot;</div>", items[1].gxTpr_Usuario_html);
 		Assert.Equal(0, items[0].gxTpr_Usuario_nuevo);
 	}
 
@@ -68,25 +69,28 @@ public class ProcedureTests
 	public void SaveAddsRemovesAndReactivatesMembers( )
 	{
 		Person("zt_s1", "Ana", "Ruiz", "A");
-		Person("zt_s2", "Luis", "Soto", "A");
+		Person("zt_s2", "Luis", "<Soto>", "A");
 		Sql("DELETE FROM TBCNFTAB40 WHERE TABL_ID = @p0", 990001L);
 		Assert.Equal(new[] { "Se ha adicinado a <B>N zt_s1</B> a la lista [[success]]", "Se ha adicinado a <B>N zt_s2</B> a la lista [[success]]" }, Save(990001, "zt_s1", "zt_s2"));
 		Assert.Equal("A|Ana Ruiz|AR", Member(990001, "zt_s1"));
-		Assert.Equal("A|Luis Soto|LS", Member(990001, "zt_s2"));
-		Assert.Equal(new[] { "Se ha eliminado a <B>Luis Soto</B> de la lista [[warning]]" }, Save(990001, "zt_s1"));
-		Assert.Equal("E|Luis Soto|LS", Member(990001, "zt_s2"));
+		Assert.Equal("A|Luis <Soto>|L<", Member(990001, "zt_s2"));
+		Assert.Equal(new[] { "Se ha eliminado a <B>Luis &lt;Soto&gt;</B> de la lista [[warning]]" }, Save(990001, "zt_s1"));
+		Assert.Equal("E|Luis <Soto>|L<", Member(990001, "zt_s2"));
 		Assert.Equal(new[] { "No se realizaron cambios [[warning]]" }, Save(990001, "zt_s1"));
 		Save(990001, "zt_s1", "zt_s2");
-		Assert.Equal("A|Luis Soto|LS", Member(990001, "zt_s2"));
+		Assert.Equal("A|Luis <Soto>|L<", Member(990001, "zt_s2"));
 	}
 
 	[Fact]
-	public void SaveKeepsWhatRanBeforeAnError( )
+	public void SaveUndoesAllOnAnError( )
 	{
 		Sql("DELETE FROM TBCNFTAB40 WHERE TABL_ID = @p0", 990002L);
-		List<string> messages = Save(990002, "zt_e1", new string('x', 21));
-		Assert.EndsWith(" [[danger]]", messages.Last());
-		Assert.Equal("A||", Member(990002, "zt_e1"));
+		IGxContext context = Page("zt_e1", new string('x', 21));
+		new prc_act_guardar_usuarios_asociados(context).execute(990002, out int coderror);
+		context.CloseConnections();
+		Assert.Equal(1, coderror);
+		Assert.EndsWith(" [[danger]]", context.GX_msglist.Last());
+		Assert.Null(Member(990002, "zt_e1"));
 	}
 
 	[Fact]
