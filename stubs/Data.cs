@@ -64,8 +64,7 @@ namespace GeneXus.Data
 
 		public void Close( )
 		{
-			transaction?.Rollback();
-			transaction = null;
+			Rollback();
 			connection?.Close();
 			connection = null;
 		}
