@@ -7,8 +7,12 @@ cd "$(dirname "$0")"
 if ! command -v pg_ctlcluster >/dev/null || [ -z "$(ls /usr/lib/postgresql/*/bin/postgres 2>/dev/null)" ]; then
 	apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
 fi
-read -r version cluster < <(pg_lsclusters -h | awk '{print $1, $2; exit}')
-pg_ctlcluster "$version" "$cluster" start >/dev/null 2>&1 || true
+read -r version cluster port _ _ datadir _ < <(pg_lsclusters -h)
+if ! pg_isready -q -p "$port"; then
+	# a server that doesn't answer left its lock files behind (a stopped machine): they'd stop the start
+	rm -f "/var/run/postgresql/.s.PGSQL.$port.lock" "$datadir/postmaster.pid"
+	pg_ctlcluster "$version" "$cluster" start
+fi
 as_postgres() { su postgres -c "$1"; }
 as_postgres "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname = 'intranetu8'\"" | grep -q 1 ||
 	as_postgres "psql -qc \"CREATE ROLE intranetu8 LOGIN PASSWORD 'intranetu8'\""
