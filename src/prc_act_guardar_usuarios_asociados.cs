@@ -95,7 +95,7 @@ namespace GeneXus.Programs
 				AV19GXV1 = 1;
 				while ( AV19GXV1 <= AV8sdt_act_usuario.Count )
 				{
-					AV11sdt_act_usuario_item = ((Sdtsdt_act_usuario)AV8sdt_act_usuario.Item(AV19GXV1));
+					AV11sdt_act_usuario_item = AV8sdt_act_usuario.Item(AV19GXV1);
 					// Every selected code is collected, including ones already on the board. The
 					// later query uses this list to find rows that were dropped.
 					AV12Col_UseCod.Add(AV11sdt_act_usuario_item.gxTpr_Usuario, 0);
@@ -138,7 +138,7 @@ namespace GeneXus.Programs
 						AV15c = 1;
 						GX_msglist.addItem("Se ha adicinado a <B>" + System.Net.WebUtility.HtmlEncode( AV11sdt_act_usuario_item.gxTpr_Usuario_nombre) + "</B> a la lista [[success]]");
 					}
-					AV19GXV1 = (int)(AV19GXV1+1);
+					AV19GXV1 = AV19GXV1+1;
 				}
 				// Cursor 2 is built at run time because its NOT IN list depends on how many codes
 				// were selected.
@@ -293,8 +293,7 @@ namespace GeneXus.Programs
 		public ICursor[] getCursors( )
 		{
 			cursorDefinitions();
-			ICursor[] cursors = new ICursor[0] ;
-			return cursors ;
+			return new ICursor[0] ;
 		}
 
 		private static CursorDef[] def;
